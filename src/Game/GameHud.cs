@@ -122,6 +122,17 @@ namespace Volleyball.Game
             _releaseCaptureNextFrame = false;
         }
 
+        /// <summary>
+        /// Ends editing a name: the settings are applied and saved, and the keyboard capture is
+        /// released on the next Update, so the key that ended editing is not a hotkey.
+        /// </summary>
+        private void CommitName()
+        {
+            _editing = null;
+            Apply();
+            _releaseCaptureNextFrame = true;
+        }
+
         private void Apply()
         {
             Director.ApplyPrefs();

@@ -5,6 +5,12 @@ namespace Volleyball.Game
 {
 	public static class GameMaterials
 	{
+		/// <summary>
+		/// Ring counts for MeshExtrude.BuildPrism: one ring for a flat face, more for a rounded one.
+		/// </summary>
+		public const int RimConcave = 1;
+		public const int RimRound = 4;
+
 		private static Material _lit;
 		private static Material _backdrop;
 		private static Material _flat;

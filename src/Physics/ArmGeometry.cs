@@ -6,6 +6,4 @@ namespace Volleyball.Physics
     /// Poses and sides shared by the physics code.
     /// </summary>
     public enum ArmPose { Idle, Left, Right, Jump }
-
-    public enum PlayerSide { Left, Right }
 }
