@@ -10,7 +10,7 @@ namespace Volleyball.Game
     /// </summary>
     public static class Collisions
     {
-        /// <summary>Share of the speed kept by a bounce off a wall or the net.</summary>
+        /// <summary>Share of the speed into a wall or the net kept by a bounce.</summary>
         private const float WallBounce = 0.8f;
         /// <summary>Share of the speed kept by a bounce off a slime or an arm.</summary>
         private const float SlimeBounce = 0.92f;
@@ -142,8 +142,9 @@ namespace Volleyball.Game
         {
             float vn = ball.Vx * n.x + ball.Vy * n.y;
             if (vn >= 0f) return;
-            ball.Vx = (ball.Vx - 2f * vn * n.x) * WallBounce;
-            ball.Vy = (ball.Vy - 2f * vn * n.y) * WallBounce;
+            // Only the speed into the wall is turned back and damped.
+            ball.Vx -= (1f + WallBounce) * vn * n.x;
+            ball.Vy -= (1f + WallBounce) * vn * n.y;
             hooks.Sfx("wallhit", Mathf.Clamp01(0.2f + -vn / 3000f));
         }
     }

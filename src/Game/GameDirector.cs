@@ -77,6 +77,8 @@ namespace Volleyball.Game
             }
 
             InMenu = false;
+            // The serve is held for 800 ms from the start of play, not from the load.
+            _serveTimerMs = _nowMs + 800f;
         }
 
         // ---------------- Инициализация ----------------
