@@ -13,17 +13,13 @@ namespace UnityEngine
         /// <summary>1/60 s; inside FixedUpdate it is the fixed step, as in Unity.</summary>
         public static float deltaTime => inFixedStep ? fixedDeltaTime : 1f / 60f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static int frameCount { get; internal set; }
 
         internal static void Reset()
         {
             inFixedStep = false;
             fixedDeltaTime = 0.02f;
-            time = 0f;
             unscaledTime = 0f;
-            frameCount = 0;
         }
     }
 
@@ -99,7 +95,6 @@ namespace UnityEngine
     /// <summary>Log lines go to standard error.</summary>
     public static class Debug
     {
-        public static void Log(object message) => Console.Error.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
     }

@@ -46,8 +46,6 @@ namespace UnityEngine
         {
             InputRuntime.Update();
             float dt = Time.deltaTime;
-            Time.frameCount++;
-            Time.time += dt;
             Time.unscaledTime += dt;
 
             // Float steps summed in double stay exact, so 1/120 s gives exactly two steps a frame.

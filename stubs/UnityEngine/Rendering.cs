@@ -142,7 +142,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     /// <summary>
@@ -254,9 +253,7 @@ namespace UnityEngine
         public bool HasProperty(string name) => shader != null && shader.Properties.Contains(name);
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public class Texture : Object

@@ -48,7 +48,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job10_M_cycles_the_volume_saves_it_and_every_sound_follows()
+        public void Job10_MCyclesTheVolumeSavesItAndEverySoundFollows()
         {
             Harness.StartPlay();
             Run("press m");
@@ -70,7 +70,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job11_Gear_opens_four_tabs_buttons_save_at_once_Back_and_Esc_close_Esc_quits()
+        public void Job11_GearOpensFourTabsButtonsSaveAtOnceBackAndEscCloseEscQuits()
         {
             // An unknown value falls back to its default; the known ones are read.
             GameDirector d = Harness.StartPlay("{\"game_mode\":\"duo\",\"arena\":\"arena_moon\"}");
@@ -98,7 +98,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job12_Typed_names_are_saved_capped_at_12_keep_P_quiet_and_show_in_the_toast()
+        public void Job12_TypedNamesAreSavedCappedAt12KeepPQuietAndShowInTheToast()
         {
             GameDirector d = Harness.StartPlay("{\"p1_name\":\"Вася\"}");
             OpenTab("Игроки");
@@ -119,7 +119,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job13_A_swatch_recolours_the_slime_and_its_HUD_dot()
+        public void Job13_ASwatchRecoloursTheSlimeAndItsHUDDot()
         {
             GameDirector d = Harness.StartPlay();
             Color coral = Palette.CHARACTER_COLORS[2].Rgb;
@@ -135,7 +135,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job14_The_monitor_cycles_the_resolution_with_a_hint_and_the_Screen_tab_picks_one()
+        public void Job14_TheMonitorCyclesTheResolutionWithAHintAndTheScreenTabPicksOne()
         {
             Harness.StartPlay();
             string shown = Tap("texture mon");
@@ -154,7 +154,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job15_The_arena_rebuilds_the_court_in_its_colours()
+        public void Job15_TheArenaRebuildsTheCourtInItsColours()
         {
             Harness.StartPlay();
             Assert.NotNull(GameObject.Find("Cloud"));
@@ -172,7 +172,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job16_Arms_off_hide_and_stop_hitting_glow_shows_halo_and_trail_shake_preset_scales()
+        public void Job16_ArmsOffHideAndStopHittingGlowShowsHaloAndTrailShakePresetScales()
         {
             GameDirector d = Harness.StartPlay();
             // Shake: the serve falls on player 1's dome; strong moves the camera, off does not.
@@ -230,7 +230,7 @@ namespace Volleyball.Tests
         }
 
         [Fact]
-        public void Job17_The_star_sound_plays_as_a_star_is_won_only_when_on()
+        public void Job17_TheStarSoundPlaysAsAStarIsWonOnlyWhenOn()
         {
             TextWriter stderr = Console.Error;
             var log = new StringWriter();
