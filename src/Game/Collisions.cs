@@ -11,7 +11,7 @@ namespace Volleyball.Game
     public static class Collisions
     {
         /// <summary>Share of the speed into a wall or the net kept by a bounce.</summary>
-        private const float WallBounce = 0.8f;
+        internal const float WallBounce = 0.8f;
         /// <summary>Share of the speed kept by a bounce off a slime or an arm.</summary>
         private const float SlimeBounce = 0.92f;
         /// <summary>Share of the slime's velocity passed on to the ball.</summary>

@@ -61,7 +61,7 @@ namespace Volleyball.Game
                 if (x < GameConfig.BALL_R || x > 1920f - GameConfig.BALL_R)
                 {
                     x = Mathf.Clamp(x, GameConfig.BALL_R, 1920f - GameConfig.BALL_R);
-                    vx = -vx * 0.8f;
+                    vx = -vx * Collisions.WallBounce;
                 }
                 if (vy > 0f && y >= hitY) break;
             }
