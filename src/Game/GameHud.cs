@@ -148,14 +148,14 @@ namespace Volleyball.Game
 
             Vector2 p = ToVirtual(mouse.position.ReadValue());
 
-            if (Director.InMenu && Hit(KEY_PLAY, p))
-            {
-                Director.LeaveMenu();
-                return;
-            }
             if (Director.SettingsOpen)
             {
                 HandleSettingsClick(p);
+                return;
+            }
+            if (Director.InMenu && Hit(KEY_PLAY, p))
+            {
+                Director.LeaveMenu();
                 return;
             }
             if (Hit(KEY_SCREEN, p)) { CycleResolution(); return; }

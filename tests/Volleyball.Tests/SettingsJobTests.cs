@@ -73,17 +73,25 @@ namespace Volleyball.Tests
         public void Job11_GearOpensFourTabsButtonsSaveAtOnceBackAndEscCloseEscQuits()
         {
             // An unknown value falls back to its default; the known ones are read.
-            GameDirector d = Harness.StartPlay("{\"game_mode\":\"duo\",\"arena\":\"arena_moon\"}");
+            GameDirector d = Harness.StartGame("{\"game_mode\":\"duo\",\"arena\":\"arena_moon\"}");
             Assert.Equal("duo", d.Prefs.game_mode);
             Assert.Equal("arena_beach", d.Prefs.arena);
 
+            // Opened from the menu, the panel takes the clicks over the menu's Play button.
+            Run("wait 0.5");
             string shown = Tap("texture gear");
             Assert.True(d.SettingsOpen);
             foreach (string tab in new[] { "Игра", "Экран", "Звук", "Игроки" }) Assert.Contains(Label(tab) + " at", shown);
             Tap(Label("ИИ"));
             Assert.Equal("ai", Saved("game_mode"));
+            Tap(Label("Звук"));
+            Tap(Label("Выкл"), 1);
+            Assert.Equal("false", Saved("star_sound"));
+            Assert.True(d.InMenu);
             Tap(Label("Назад"));
             Assert.False(d.SettingsOpen);
+            Assert.True(d.InMenu);
+            Run("press space");
 
             Tap("texture gear");
             Run("press escape");
