@@ -135,7 +135,7 @@ namespace Volleyball.Game
             hooks.Sfx("hit", Mathf.Clamp01(0.3f + impact / 2500f));
             hooks.EmitHitSparks(contact.x, contact.y, n.x, n.y, slime.Color, impact);
             hooks.AddShake(impact / 120f);
-            ball.DeformV -= impact * 0.004f;
+            ball.DeformV += impact * 0.004f;
         }
 
         private static void Bounce(BallSim ball, Vector2 n, ISimHooks hooks)

@@ -118,6 +118,9 @@ namespace Volleyball.Tests
             string printed = RunUntil(() => d.Ball.Vy < 0f, 3f);
             Assert.Contains("sound hit", printed);
             Assert.True(d.Ball.Vy < 0f, "the ball did not go up off the slime");
+            float stretch = 0f;
+            for (int i = 0; i < 6; i++) { Harness.Run("wait 0.02\n"); stretch = Math.Max(stretch, d.Ball.Deform); }
+            Assert.True(stretch > 0.02f, "the hit did not stretch the ball");
             Assert.True(heldAfter600Ms, "the first serve was not held 800 ms after play began");
         }
 
