@@ -69,7 +69,7 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static FullScreenMode fullScreenMode { get; private set; } = FullScreenMode.FullScreenWindow;
 
         /// <summary>The desktop's resolution.</summary>
         public static Resolution currentResolution => new Resolution { width = Display.main.systemWidth, height = Display.main.systemHeight };

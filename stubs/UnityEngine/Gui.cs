@@ -28,7 +28,7 @@ namespace UnityEngine
         public bool richText { get; set; }
         public TextClipping clipping { get; set; }
         public TextAnchor alignment { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState normal { get; } = new GUIStyleState();
 
         /// <summary>1.2 times the font size, rounded; 16 for the default size 0.</summary>
         public float lineHeight => fontSize == 0 ? 16f : (float)Math.Round(fontSize * 1.2f);

@@ -177,20 +177,14 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
-            this.name = name;
-            this.type = type;
             if (binding != null) plain.Add(binding);
         }
 
-        public string name { get; }
-        public InputActionType type { get; }
         public bool enabled { get; private set; }
 
         public event Action<CallbackContext> performed;
 
         public struct CallbackContext { }
-
-        public struct BindingSyntax { }
 
         public readonly struct CompositeSyntax
         {
@@ -205,12 +199,6 @@ namespace UnityEngine.InputSystem
                 else if (axis != null && string.Equals(name, "Positive", StringComparison.OrdinalIgnoreCase)) axis.positive = binding;
                 return this;
             }
-        }
-
-        public BindingSyntax AddBinding(string path)
-        {
-            plain.Add(path);
-            return new BindingSyntax();
         }
 
         /// <summary>Only "1DAxis" composites read; others stay unbound.</summary>

@@ -34,12 +34,6 @@ namespace UnityEngine
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-        /// <summary>"(1.00, 2.00)" as Unity prints it.</summary>
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
     /// <summary>3D vector of floats.</summary>
@@ -88,8 +82,6 @@ namespace UnityEngine
     /// <summary>4D vector of floats (the game only builds them for the post-processing settings).</summary>
     public struct Vector4
     {
-        public float x, y, z, w;
-
-        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public Vector4(float x, float y, float z, float w) { }
     }
 }

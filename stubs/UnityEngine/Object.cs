@@ -47,8 +47,6 @@ namespace UnityEngine
 
         private static bool IsNull(Object o) => (object)o == null || !o.Alive;
 
-        public static implicit operator bool(Object exists) => !IsNull(exists);
-
         public static bool operator ==(Object x, Object y)
         {
             bool xNull = IsNull(x), yNull = IsNull(y);

@@ -9,7 +9,7 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine
 {
-    /// <summary>Drives the stand-in: one frame at a time, or player commands read from a reader.</summary>
+    /// <summary>Drives the stand-in: frames run by player commands read from a reader.</summary>
     public static class Player
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -39,14 +39,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: input update, FixedUpdate steps, Start for new behaviours, Update, LateUpdate,
-        /// OnGUI, then the deferred destroys.
+        /// One frame: input update, Start for new behaviours, FixedUpdate steps, Start for behaviours
+        /// the steps made, Update, LateUpdate, OnGUI, then the deferred destroys.
         /// </summary>
-        public static void Frame()
+        private static void Frame()
         {
             InputRuntime.Update();
             float dt = Time.deltaTime;
             Time.unscaledTime += dt;
+
+            Lifecycle.StartNew();
 
             // Float steps summed in double stay exact, so 1/120 s gives exactly two steps a frame.
             fixedTime += dt;

@@ -286,7 +286,6 @@ namespace UnityEngine
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
 
         public void SetPixel(int x, int y, Color color) => _pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => _pixels[Index(x, y)];
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
@@ -295,22 +294,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        /// <summary>In pixels from the rect's bottom-left.</summary>
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            return new Sprite
-            {
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
-            };
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite();
     }
 
     /// <summary>Camera settings kept as set; aspect follows Screen.</summary>
@@ -343,17 +327,6 @@ namespace UnityEngine
         }
 
         public void ResetProjectionMatrix() => _projection = null;
-
-        /// <summary>The first enabled camera on an active object tagged "MainCamera", else null.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera c in FindObjectsByType<Camera>(FindObjectsSortMode.None))
-                    if (c.enabled && c.gameObject.tag == "MainCamera") return c;
-                return null;
-            }
-        }
     }
 
     public class Light : Behaviour

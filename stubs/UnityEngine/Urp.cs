@@ -94,14 +94,6 @@ namespace UnityEngine.Rendering
             components.Add(component);
             return component;
         }
-
-        public bool TryGet<T>(out T component) where T : VolumeComponent
-        {
-            foreach (VolumeComponent c in components)
-                if (c is T t) { component = t; return true; }
-            component = null;
-            return false;
-        }
     }
 
     public class Volume : MonoBehaviour
