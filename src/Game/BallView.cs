@@ -49,11 +49,11 @@ namespace Volleyball.Game
                 float stretch = 1f + ball.Deform;
                 // Squash is floored at half size. Deform = 1 gives stretch 2 and squash 0.5.
                 float squash = Mathf.Max(0.5f, 1f - ball.Deform * 0.65f);
-                transform.localRotation = Quaternion.Euler(0f, 0f, -dirDeg);
+                transform.localRotation = Quaternion.Euler(0f, 0f, dirDeg);
                 _deform.localScale = new Vector3(stretch, squash, squash);
                 // The spin child cancels the root's rotation before applying spin, so the pattern
                 // orientation does not jump when deformation starts or stops.
-                _spin.localRotation = Quaternion.Euler(0f, 0f, dirDeg + spinDeg);
+                _spin.localRotation = Quaternion.Euler(0f, 0f, spinDeg - dirDeg);
             }
             else
             {

@@ -119,7 +119,17 @@ namespace Volleyball.Tests
             Assert.Contains("sound hit", printed);
             Assert.True(d.Ball.Vy < 0f, "the ball did not go up off the slime");
             float stretch = 0f;
-            for (int i = 0; i < 6; i++) { Harness.Run("wait 0.02\n"); stretch = Math.Max(stretch, d.Ball.Deform); }
+            Transform view = GameObject.Find("Ball").transform;
+            for (int i = 0; i < 6; i++)
+            {
+                Harness.Run("wait 0.02\n");
+                stretch = Math.Max(stretch, d.Ball.Deform);
+                // The stretch axis (the view's X) lies along the flight; world Y is the simulation's -Y.
+                Vector3 axis = view.rotation * new Vector3(1f, 0f, 0f);
+                float speed = (float)Math.Sqrt(d.Ball.Vx * d.Ball.Vx + d.Ball.Vy * d.Ball.Vy);
+                if (view.rotation.z != 0f)
+                    Assert.True(Math.Abs(axis.x * -d.Ball.Vy - axis.y * d.Ball.Vx) < 0.01f * speed, $"stretch axis {axis}, flight {d.Ball.Vx},{-d.Ball.Vy}");
+            }
             Assert.True(stretch > 0.02f, "the hit did not stretch the ball");
             Assert.True(heldAfter600Ms, "the first serve was not held 800 ms after play began");
         }
