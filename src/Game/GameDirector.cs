@@ -445,11 +445,13 @@ namespace Volleyball.Game
 
         public void RestartMatch()
         {
-            // Stars and balls are reset here; AwaitingContinue, Toast, Paused and any running swap
-            // are left as they are.
+            // Stars, balls and a star toast waiting for continue are reset here; Paused and any
+            // running swap are left as they are.
             P1.ResetScore();
             P2.ResetScore();
             GameOver = false;
+            AwaitingContinue = false;
+            Toast = null;
             _serveSide = 0;
             Serve(_serveSide);
             _serveTimerMs = _nowMs + 800f;

@@ -196,6 +196,12 @@ namespace Volleyball.Tests
             RunUntil(() => d.P2.Balls > 0, 5f);
             Assert.Contains("label \"0 : 1\"", Harness.Run("up a\nwait 0.05\nshow\n"));
             Assert.Contains("label \"0 : 0\"", Harness.Run("press r\nshow\n"));
+
+            // R while the star toast waits for Space drops the toast and the wait.
+            d.P2.Balls = 2;
+            RunUntil(() => d.AwaitingContinue, 5f);
+            Assert.DoesNotContain("звезда!", Harness.Run("press r\nshow\n"));
+            Assert.False(d.AwaitingContinue);
         }
 
         [Fact]
