@@ -11,7 +11,7 @@ namespace Volleyball.Game
 
         /// <summary>
         /// Both dependencies are stored as given; the director passes a particle field that may be
-        /// null.
+        /// null, and then no particles are emitted.
         /// </summary>
         public SimHooks(ParticleField particles, ScreenShake shake)
         {
@@ -24,12 +24,12 @@ namespace Volleyball.Game
         /// </summary>
         public void Sfx(string name, float volume) => SfxPlayer.Play(name, volume);
 
-        public void EmitDust(float x, float y, float strength) => _particles.EmitDust(x, y, strength);
+        public void EmitDust(float x, float y, float strength) => _particles?.EmitDust(x, y, strength);
 
-        public void EmitRunDust(float x, float y, float vx) => _particles.EmitRunDust(x, y, vx);
+        public void EmitRunDust(float x, float y, float vx) => _particles?.EmitRunDust(x, y, vx);
 
         public void EmitHitSparks(float x, float y, float nx, float ny, Color color, float impact) =>
-            _particles.EmitHitSparks(x, y, nx, ny, color, impact);
+            _particles?.EmitHitSparks(x, y, nx, ny, color, impact);
 
         /// <summary>
         /// The shake is scaled and capped by the preset inside ScreenShake, not here.
