@@ -25,14 +25,17 @@ namespace Volleyball.Runtime
 
         private float stateTimer;
         /// <summary>
-        /// Right is only the starting value; Awake serves from that side before any miss.
+        /// Right is only the starting value; Start serves from that side before any miss.
         /// </summary>
         private PlayerSide lastMissedSide = PlayerSide.Right;
 
         private Vector2 leftSwapStart, leftSwapEnd;
         private Vector2 rightSwapStart, rightSwapEnd;
 
-        private void Awake()
+        /// <summary>
+        /// Start, not Awake: every Awake (the ball's and slimes' initial positions) has run by then.
+        /// </summary>
+        private void Start()
         {
             ResetForServe(PlayerSide.Right);
         }
