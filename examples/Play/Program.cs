@@ -83,7 +83,7 @@ public static class Program
         return slime;
     }
 
-    private static GameObject Inactive(string name)
+    public static GameObject Inactive(string name)
     {
         var go = new GameObject(name);
         go.SetActive(false);
@@ -91,6 +91,6 @@ public static class Program
     }
 
     // Sets a serialized field, as the scene file would.
-    private static void Set(object target, string field, object value) =>
+    public static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 }

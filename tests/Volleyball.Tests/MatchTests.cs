@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Volleyball.Physics;
@@ -82,27 +81,20 @@ namespace Volleyball.Tests
         {
             Harness.Reset();
             PhysicsConfig config = Cfg();
-            Component[] parts = { Inactive<MatchController>(), Inactive<Ball>(), Inactive<Slime>(), Inactive<Slime>() };
-            foreach (Component c in parts) Set(c, "config", config);
-            Set(parts[0], "ball", parts[1]);
-            Set(parts[0], "slimeLeft", parts[2]);
-            Set(parts[0], "slimeRight", parts[3]);
+            Component[] parts =
+            {
+                Program.Inactive("Match").AddComponent<MatchController>(), Program.Inactive("Ball").AddComponent<Ball>(),
+                Program.Inactive("SlimeLeft").AddComponent<Slime>(), Program.Inactive("SlimeRight").AddComponent<Slime>(),
+            };
+            foreach (Component c in parts) Program.Set(c, "config", config);
+            Program.Set(parts[0], "ball", parts[1]);
+            Program.Set(parts[0], "slimeLeft", parts[2]);
+            Program.Set(parts[0], "slimeRight", parts[3]);
             foreach (Component c in parts) c.gameObject.SetActive(true);   // the match wakes first
             Harness.Run("wait 0.02");
             Assert.Equal(new Vector2(config.slimeRightStartX, config.ballServeY), ((Ball)parts[1]).State.Position);
             Assert.Equal(new Vector2(config.slimeRightStartX, config.groundY), ((Slime)parts[3]).State.Position);
         }
-
-        private static T Inactive<T>() where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            return go.AddComponent<T>();
-        }
-
-        // Sets a serialized field, as the scene file would.
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         [Fact]
         public void SlimePhysics_StaysInItsHalf_JumpsOnlyFromTheGround_LandsOnTheFloor()
