@@ -55,7 +55,7 @@ namespace Volleyball.Game
                 tag = "MainCamera",
                 transform =
                 {
-                    position = new Vector3(0.0f, 3.0f, -30.0f),
+                    position = new Vector3(0f, PixelSpace.Cam.Height, -PixelSpace.Cam.Dist),
                     rotation = Quaternion.identity,
                 },
             };

@@ -36,9 +36,9 @@ namespace Volleyball.Game
 			{
 				_cam = GetComponent<Camera>();
 			}
-			if (!(_cam != null))
+			if (_cam == null)
 			{
-				return 1.7777778f;
+				return 1920f / 1080f;
 			}
 			return _cam.aspect;
 		}
@@ -49,20 +49,20 @@ namespace Volleyball.Game
 			{
 				_cam = GetComponent<Camera>();
 			}
-			if (!(_cam == null))
+			if (_cam != null)
 			{
 				float aspect = _cam.aspect;
 				_cam.orthographic = false;
 				_cam.fieldOfView = PixelSpace.Cam.Fov;
-				_cam.nearClipPlane = 10f;
-				_cam.farClipPlane = 60f;
-				float num = 5.4f * aspect;
-				float shiftY = 3f;
-				float num2 = 1f / 3f;
+				_cam.nearClipPlane = PixelSpace.Cam.Near;
+				_cam.farClipPlane = PixelSpace.Cam.Far;
+				float halfWidth = PixelSpace.OrthoSize * aspect;
+				float shiftY = PixelSpace.Cam.Height;
+				float nearScale = PixelSpace.Cam.Near / PixelSpace.Cam.Dist;
 				// The frustum is scaled to the near plane: 10 / 30 = 1/3, which matches a
 				// half-height of 5.4 at a depth of 30. The vertical window is shifted down by
 				// shiftY, which aims the view lower without tilting the camera.
-				_cam.projectionMatrix = Matrix4x4.Frustum((0f - num) * num2, num * num2, (-5.4f - shiftY) * num2, (5.4f - shiftY) * num2, _cam.nearClipPlane, _cam.farClipPlane);
+				_cam.projectionMatrix = Matrix4x4.Frustum(-halfWidth * nearScale, halfWidth * nearScale, (-PixelSpace.OrthoSize - shiftY) * nearScale, (PixelSpace.OrthoSize - shiftY) * nearScale, _cam.nearClipPlane, _cam.farClipPlane);
 				_appliedAspect = aspect;
 			}
 		}
