@@ -21,12 +21,12 @@ namespace Volleyball.Game
 
 		public static CourtView Create(Transform parent)
 		{
-			GameObject gameObject = new GameObject("Court");
+			GameObject go = new GameObject("Court");
 			if (parent != null)
 			{
-				gameObject.transform.SetParent(parent, false);
+				go.transform.SetParent(parent, false);
 			}
-			return gameObject.AddComponent<CourtView>();
+			return go.AddComponent<CourtView>();
 		}
 
 		public void SetArena(Arena arena)
@@ -49,9 +49,9 @@ namespace Volleyball.Game
 				// frame; _root is reassigned at once, so the old child is never touched again.
 				Object.Destroy(_root.gameObject);
 			}
-			GameObject gameObject = new GameObject("Geometry");
-			gameObject.transform.SetParent(base.transform, false);
-			_root = gameObject.transform;
+			GameObject geometry = new GameObject("Geometry");
+			geometry.transform.SetParent(transform, false);
+			_root = geometry.transform;
 			ArenaData.PaletteOf(_arena, out var sky, out var ground);
 			BuildFloor(ground, sky);
 			BuildSky(sky, ground);
@@ -64,7 +64,7 @@ namespace Volleyball.Game
 			// Sits just below the floor plane so objects resting at FloorY are not z-fighting with
 			// it.
 			float y = PixelSpace.FloorY - 0.01f;
-			float nearZ = -6f;
+			float nearZ = PixelSpace.Z.FloorNear;
 			float farZ = PixelSpace.Z.FloorFar;
 			float margin = SideMargin(farZ);
 			Color haze = HazeColor(sky, ground);
@@ -75,8 +75,8 @@ namespace Volleyball.Game
 				float s = Mathf.InverseLerp(0.75f, 1f, t);
 				return Color.Lerp(ground, haze, s * s * FloorHaze);
 			}, "Floor");
-			GameObject gameObject = GameMaterials.NewMeshObject("Floor", _root, mesh, 0, MeshStyle.Backdrop);
-			gameObject.transform.position = Vector3.zero;
+			GameObject go = GameMaterials.NewMeshObject("Floor", _root, mesh, 0, MeshStyle.Backdrop);
+			go.transform.position = Vector3.zero;
 		}
 
 		private void BuildSky(Color sky, Color ground)
@@ -85,25 +85,25 @@ namespace Volleyball.Game
 			float margin = SideMargin(z);
 			// The quad starts 3 units below the floor so the sky wall still covers the gap behind
 			// the floor's far edge.
-			float num = PixelSpace.FloorY - 3f;
-			float num2 = 3f + 2.4f * PixelSpace.DepthScale(z) + 3f;
+			float bottom = PixelSpace.FloorY - 3f;
+			float top = 3f + 2.4f * PixelSpace.DepthScale(z) + 3f;
 			Color haze = HazeColor(sky, ground);
 			Color zenith = ZenithColor(sky);
-			float y = PixelSpace.FloorY;
+			float floorY = PixelSpace.FloorY;
 			// Clamped so a degenerate height can never divide by zero in the gradient below.
-			float span = Mathf.Max(0.001f, num2 - y);
-			Mesh mesh = MeshShapes.BuildGradientQuad(new Vector3(-margin, num, z), new Vector3(-margin, num2, z), new Vector3(margin, num2, z), new Vector3(margin, num, z), Vector3.back, 24, delegate(float t)
+			float span = Mathf.Max(0.001f, top - floorY);
+			Mesh mesh = MeshShapes.BuildGradientQuad(new Vector3(-margin, bottom, z), new Vector3(-margin, top, z), new Vector3(margin, top, z), new Vector3(margin, bottom, z), Vector3.back, 24, (float t) =>
 			{
-				float y2 = Mathf.Lerp(num, num2, t);
-				float t2 = Mathf.Clamp01((y2 - y) / span);
+				float y = Mathf.Lerp(bottom, top, t);
+				float t2 = Mathf.Clamp01((y - floorY) / span);
 				Color a = Color.Lerp(sky, zenith, Mathf.SmoothStep(0f, 1f, t2));
 				// Haze is strongest at floor height and fades out over HazeSpan units above it;
 				// below the floor it stays at full SkyHaze.
-				float num3 = 1f - Mathf.Clamp01((y2 - y) / HazeSpan);
-				return Color.Lerp(a, haze, num3 * num3 * SkyHaze);
+				float fade = 1f - Mathf.Clamp01((y - floorY) / HazeSpan);
+				return Color.Lerp(a, haze, fade * fade * SkyHaze);
 			}, "Sky");
-			GameObject gameObject = GameMaterials.NewMeshObject("Sky", _root, mesh, 0, MeshStyle.Flat);
-			gameObject.transform.position = Vector3.zero;
+			GameObject go = GameMaterials.NewMeshObject("Sky", _root, mesh, 0, MeshStyle.Flat);
+			go.transform.position = Vector3.zero;
 		}
 
 		private static Color HazeColor(Color sky, Color ground)
@@ -120,24 +120,23 @@ namespace Volleyball.Game
 		{
 			// Widens the half-width by depth scale so the quad still reaches the screen edges at
 			// that depth, with 50% extra.
-			return 9.6f * PixelSpace.DepthScale(z) * 1.5f;
+			return PixelSpace.HalfWidthUnits * PixelSpace.DepthScale(z) * 1.5f;
 		}
 
 		private void BuildDeco(int horizonY)
 		{
-			Arena arena = _arena;
-			switch (arena)
+			switch (_arena)
 			{
 			default:
 				return;
 			case Arena.Beach:
 			{
-				Color color3 = new Color(248f / 255f, 251f / 255f, 253f / 255f, 1f);
+				Color cloudColor = new Color(248f / 255f, 251f / 255f, 253f / 255f, 1f);
 				// Cloud cluster centres are in pixel coordinates; offsets and radii go through
 				// GameConfig.S but the centres do not.
-				int num3 = 1574;
-				int num4 = 237;
-				int[,] array2 = new int[5, 3]
+				int cx = 1574;
+				int cy = 237;
+				int[,] rightCloud = new int[5, 3]
 				{
 					{ -58, 6, 30 },
 					{ 0, -4, 40 },
@@ -145,56 +144,56 @@ namespace Volleyball.Game
 					{ 18, -22, 26 },
 					{ -24, -18, 24 }
 				};
-				for (int j = 0; j < array2.GetLength(0); j++)
+				for (int j = 0; j < rightCloud.GetLength(0); j++)
 				{
-					AddDecoCircle(color3, num3 + GameConfig.S(array2[j, 0]), num4 + GameConfig.S(array2[j, 1]), GameConfig.S(array2[j, 2]), "Cloud");
+					AddDecoCircle(cloudColor, cx + GameConfig.S(rightCloud[j, 0]), cy + GameConfig.S(rightCloud[j, 1]), GameConfig.S(rightCloud[j, 2]), "Cloud");
 				}
-				num3 = 307;
-				num4 = 237;
-				int[,] array3 = new int[4, 3]
+				cx = 307;
+				cy = 237;
+				int[,] leftCloud = new int[4, 3]
 				{
 					{ -42, 4, 22 },
 					{ 0, -2, 30 },
 					{ 42, 3, 24 },
 					{ 12, -18, 20 }
 				};
-				for (int k = 0; k < array3.GetLength(0); k++)
+				for (int k = 0; k < leftCloud.GetLength(0); k++)
 				{
-					AddDecoCircle(color3, num3 + GameConfig.S(array3[k, 0]), num4 + GameConfig.S(array3[k, 1]), GameConfig.S(array3[k, 2]), "Cloud");
+					AddDecoCircle(cloudColor, cx + GameConfig.S(leftCloud[k, 0]), cy + GameConfig.S(leftCloud[k, 1]), GameConfig.S(leftCloud[k, 2]), "Cloud");
 				}
 				break;
 			}
 			case Arena.Arctic:
 			{
-				Color color = new Color(49f / 51f, 249f / 255f, 252f / 255f, 1f);
-				float[,] array = new float[3, 3]
+				Color mountainColor = new Color(245f / 255f, 249f / 255f, 252f / 255f, 1f);
+				float[,] mountains = new float[3, 3]
 				{
 					{ 0.2f, 0.3f, 0.34f },
 					{ 0.5f, 0.36f, 0.42f },
 					{ 0.82f, 0.28f, 0.28f }
 				};
-				for (int l = 0; l < array.GetLength(0); l++)
+				for (int l = 0; l < mountains.GetLength(0); l++)
 				{
 					// Columns are centre x and base width as fractions of 1920, and height as a
 					// fraction of 1080.
-					int num5 = (int)(1920f * array[l, 0]);
-					int num6 = (int)(1920f * array[l, 1]);
-					int num7 = (int)(1080f * array[l, 2]);
-					List<Vector2> list = new List<Vector2>();
-					list.Add(new Vector2(-num6 / 2, 0f));
+					int cx = (int)(1920f * mountains[l, 0]);
+					int baseWidth = (int)(1920f * mountains[l, 1]);
+					int height = (int)(1080f * mountains[l, 2]);
+					List<Vector2> outline = new List<Vector2>();
+					outline.Add(new Vector2(-baseWidth / 2, 0f));
 					// Negative y points up in pixel space, so the apex sits above the base placed
 					// on the horizon.
-					list.Add(new Vector2(0f, -num7));
-					list.Add(new Vector2(num6 / 2, 0f));
-					Mesh mesh = MeshShapes.BuildFilledPolygon(list, color, "Mountain");
-					GameObject obj = GameMaterials.NewMeshObject("Mountain", _root, mesh, 0, MeshStyle.Flat);
-					PlaceOnBackdrop(obj, num5, horizonY);
+					outline.Add(new Vector2(0f, -height));
+					outline.Add(new Vector2(baseWidth / 2, 0f));
+					Mesh mesh = MeshShapes.BuildFilledPolygon(outline, mountainColor, "Mountain");
+					GameObject mountain = GameMaterials.NewMeshObject("Mountain", _root, mesh, 0, MeshStyle.Flat);
+					PlaceOnBackdrop(mountain, cx, horizonY);
 				}
 				break;
 			}
 			case Arena.Space:
 			{
-				Color color2 = new Color(49f / 51f, 16f / 17f, 50f / 51f, 1f);
+				Color starColor = new Color(245f / 255f, 240f / 255f, 250f / 255f, 1f);
 				// Fixed seed keeps the star layout identical on every rebuild.
 				System.Random random = new System.Random(1337);
 				for (int i = 0; i < 80; i++)
@@ -202,8 +201,8 @@ namespace Volleyball.Game
 					int cx = random.Next(0, 1920);
 					int cy = random.Next(0, horizonY);
 					// About one star in four gets radius 2.
-					int r = ((random.Next(0, 4) == 3) ? 2 : 1);
-					AddDecoCircle(color2, cx, cy, r, "Star", 8);
+					int r = random.Next(0, 4) == 3 ? 2 : 1;
+					AddDecoCircle(starColor, cx, cy, r, "Star", 8);
 				}
 				break;
 			}
@@ -212,16 +211,16 @@ namespace Volleyball.Game
 
 		private void BuildNet()
 		{
-			float len = PixelSpace.Len(GameConfig.GROUND_FOOT_Y - GameConfig.NET_TOP_Y);
-			float len2 = PixelSpace.Len(GameConfig.NET_WIDTH / 2f);
-			Mesh mesh = MeshRevolve.BuildCylinderY(Palette.NET_COLOR, len2, len, 20, false, false, "NetPole");
-			GameObject obj = GameMaterials.NewMeshObject("NetPole", _root, mesh, 0, MeshStyle.Solid);
+			float height = PixelSpace.Len(GameConfig.GROUND_FOOT_Y - GameConfig.NET_TOP_Y);
+			float radius = PixelSpace.Len(GameConfig.NET_WIDTH / 2f);
+			Mesh mesh = MeshRevolve.BuildCylinderY(Palette.NET_COLOR, radius, height, 20, false, false, "NetPole");
+			GameObject pole = GameMaterials.NewMeshObject("NetPole", _root, mesh, 0, MeshStyle.Solid);
 			// The pole mesh is placed at the ground foot point; its height spans from there to the
 			// net top.
-			obj.transform.position = PixelSpace.ToWorld(GameConfig.NET_X, GameConfig.GROUND_FOOT_Y);
-			Mesh mesh2 = MeshRevolve.BuildSphere(Palette.NET_COLOR, PixelSpace.Len(GameConfig.S(6f)), 12, 24, "NetCap");
-			GameObject obj2 = GameMaterials.NewMeshObject("NetCap", _root, mesh2, 0, MeshStyle.Solid);
-			obj2.transform.position = PixelSpace.ToWorld(GameConfig.NET_X, GameConfig.NET_TOP_Y);
+			pole.transform.position = PixelSpace.ToWorld(GameConfig.NET_X, GameConfig.GROUND_FOOT_Y);
+			Mesh capMesh = MeshRevolve.BuildSphere(Palette.NET_COLOR, PixelSpace.Len(GameConfig.S(6f)), 12, 24, "NetCap");
+			GameObject cap = GameMaterials.NewMeshObject("NetCap", _root, capMesh, 0, MeshStyle.Solid);
+			cap.transform.position = PixelSpace.ToWorld(GameConfig.NET_X, GameConfig.NET_TOP_Y);
 		}
 
 		private void AddDecoCircle(Color color, float cx, float cy, float r, string name, int segments = 48)
