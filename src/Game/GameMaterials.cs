@@ -134,37 +134,37 @@ namespace Volleyball.Game
 
 		public static GameObject NewMeshObject(string name, Transform parent, Mesh mesh, int sortingOrder = 0, MeshStyle style = MeshStyle.Solid)
 		{
-			GameObject gameObject = new GameObject(name);
+			GameObject go = new GameObject(name);
 			if (parent != null)
 			{
-				gameObject.transform.SetParent(parent, false);
+				go.transform.SetParent(parent, false);
 			}
-			gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
-			MeshRenderer component = gameObject.AddComponent<MeshRenderer>();
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			MeshRenderer renderer = go.AddComponent<MeshRenderer>();
 			switch (style)
 			{
 			case MeshStyle.Additive:
-				component.sharedMaterial = VertexColor;
+				renderer.sharedMaterial = VertexColor;
 				break;
 			case MeshStyle.Solid:
-				component.sharedMaterial = Lit;
+				renderer.sharedMaterial = Lit;
 				break;
 			case MeshStyle.Flat:
-				component.sharedMaterial = Flat;
+				renderer.sharedMaterial = Flat;
 				break;
 			default:
-				component.sharedMaterial = Backdrop;
+				renderer.sharedMaterial = Backdrop;
 				break;
 			}
 			// Only Solid meshes cast shadows; Solid and Backdrop receive them.
-			component.shadowCastingMode = ((style != MeshStyle.Solid) ? ShadowCastingMode.Off : ShadowCastingMode.On);
-			component.receiveShadows = style == MeshStyle.Solid || style == MeshStyle.Backdrop;
-			component.lightProbeUsage = LightProbeUsage.Off;
-			component.reflectionProbeUsage = ReflectionProbeUsage.Off;
+			renderer.shadowCastingMode = style == MeshStyle.Solid ? ShadowCastingMode.On : ShadowCastingMode.Off;
+			renderer.receiveShadows = style == MeshStyle.Solid || style == MeshStyle.Backdrop;
+			renderer.lightProbeUsage = LightProbeUsage.Off;
+			renderer.reflectionProbeUsage = ReflectionProbeUsage.Off;
 			// Scenery never moves, so motion vectors are not generated.
-			component.motionVectorGenerationMode = MotionVectorGenerationMode.ForceNoMotion;
-			component.sortingOrder = sortingOrder;
-			return gameObject;
+			renderer.motionVectorGenerationMode = MotionVectorGenerationMode.ForceNoMotion;
+			renderer.sortingOrder = sortingOrder;
+			return go;
 		}
 	}
 }
