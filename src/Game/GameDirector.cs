@@ -317,22 +317,22 @@ namespace Volleyball.Game
 
                 // Ввод: первый игрок — всегда человек, второй — человек или ИИ.
                 InputMode mode = PlayerControls.ModeFromId(Prefs.input_mode);
-                PlayerControls.Read(0, mode, out float s1MMove, out bool s1MJump);
-                float s2MMove;
-                bool s2MJump;
+                PlayerControls.Read(0, mode, out float p1Move, out bool p1Jump);
+                float p2Move;
+                bool p2Jump;
                 if (PlayerControls.GameModeFromId(Prefs.game_mode) == GameMode.Ai)
                 {
-                    _ai.Think(P2.Slime, Ball, ResolveAiDifficulty(), NowMs, out s2MMove, out s2MJump);
+                    _ai.Think(P2.Slime, Ball, ResolveAiDifficulty(), NowMs, out p2Move, out p2Jump);
                 }
                 else
                 {
-                    PlayerControls.Read(1, mode, out s2MMove, out s2MJump);
+                    PlayerControls.Read(1, mode, out p2Move, out p2Jump);
                 }
 
                 // The two slimes move before the ball, so collisions are tested against this
                 // frame's positions.
-                P1.Slime.Update(dt, s1MMove, s1MJump, _hooks);
-                P2.Slime.Update(dt, s2MMove, s2MJump, _hooks);
+                P1.Slime.Update(dt, p1Move, p1Jump, _hooks);
+                P2.Slime.Update(dt, p2Move, p2Jump, _hooks);
                 Ball.Update(dt);
 
                 // Walls and net come first, then each slime's body and then its arms; P1 is tested

@@ -35,7 +35,7 @@ namespace Volleyball.Game
         /// <summary>
         /// The path is built on every access.
         /// </summary>
-        private static string Path_ => System.IO.Path.Combine(Application.persistentDataPath, FILE_NAME);
+        private static string FilePath => System.IO.Path.Combine(Application.persistentDataPath, FILE_NAME);
 
         /// <summary>Загрузка настроек. Значения из файла накладываются на значения по умолчанию,
         /// затем всё проверяется.</summary>
@@ -45,11 +45,11 @@ namespace Volleyball.Game
             try
             {
                 // A missing file keeps every default.
-                if (File.Exists(Path_))
+                if (File.Exists(FilePath))
                 {
                     // Fields missing from the JSON keep their defaults, and a broken file is
                     // logged so the defaults are used.
-                    JsonUtility.FromJsonOverwrite(File.ReadAllText(Path_), s);
+                    JsonUtility.FromJsonOverwrite(File.ReadAllText(FilePath), s);
                 }
             }
             catch (Exception e)
@@ -66,7 +66,7 @@ namespace Volleyball.Game
             {
                 // Save errors are only logged, so a failed save leaves the file as it was and play
                 // goes on.
-                File.WriteAllText(Path_, JsonUtility.ToJson(this, true));
+                File.WriteAllText(FilePath, JsonUtility.ToJson(this, true));
             }
             catch (Exception e)
             {

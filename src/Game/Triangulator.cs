@@ -109,7 +109,7 @@ namespace Volleyball.Game
         {
             int best = -1;
             float bestFlat = float.MaxValue, bestRefl = float.MaxValue;
-            int bestRefl_i = -1;
+            int bestReflIndex = -1;
             for (int i = 0; i < count; i++)
             {
                 Vector2 a = pts[v[(i + count - 1) % count]], b = pts[v[i]], c = pts[v[(i + 1) % count]];
@@ -121,11 +121,11 @@ namespace Volleyball.Game
                 }
                 else
                 {
-                    if (flat < bestRefl) { bestRefl = flat; bestRefl_i = i; }
+                    if (flat < bestRefl) { bestRefl = flat; bestReflIndex = i; }
                 }
             }
             // Reflex vertices are used only when no convex one exists.
-            if (best < 0) return bestRefl_i;
+            if (best < 0) return bestReflIndex;
             return best;
         }
 

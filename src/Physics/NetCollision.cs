@@ -36,16 +36,16 @@ namespace Volleyball.Physics
 
             // This tells which side of the net the centre is on. A sideways push happens only when
             // the ball moves toward the net; otherwise the state is returned unchanged.
-            var movingRight = state.Position.x < cfg.netCenterX;
+            var leftOfNet = state.Position.x < cfg.netCenterX;
 
-            if (movingRight && state.Velocity.x > 0f)
+            if (leftOfNet && state.Velocity.x > 0f)
             {
                 var x = netLeftX - cfg.ballRadius;
                 var v = -state.Velocity.x * cfg.ballBounceDamping;
                 return new BallState(new Vector2(x, state.Position.y),
                                      new Vector2(v, state.Velocity.y));
             }
-            if (!movingRight && state.Velocity.x < 0f)
+            if (!leftOfNet && state.Velocity.x < 0f)
             {
                 var x = netRightX + cfg.ballRadius;
                 var v = -state.Velocity.x * cfg.ballBounceDamping;
