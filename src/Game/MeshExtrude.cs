@@ -168,7 +168,7 @@ namespace Volleyball.Game
 			for (int i = 0; i < pixelContour.Count; i++)
 			{
 				// 100 pixels make one unit, and y is flipped because pixel y grows downward.
-				Vector2 p = new Vector2(pixelContour[i].x / 100f, -pixelContour[i].y / 100f);
+				Vector2 p = new Vector2(pixelContour[i].x / PixelSpace.PPU, -pixelContour[i].y / PixelSpace.PPU);
 				if (flat.Count > 0 && (flat[flat.Count - 1] - p).sqrMagnitude < 1E-10f)
 				{
 					continue;

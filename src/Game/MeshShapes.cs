@@ -14,7 +14,7 @@ namespace Volleyball.Game
         /// Converts a pixel offset to local units at 100 px per unit, flipping Y because pixel Y
         /// grows downward.
         /// </summary>
-        public static Vector3 Local(float dx, float dy) => new Vector3(dx / 100f, -dy / 100f, 0f);
+        public static Vector3 Local(float dx, float dy) => new Vector3(dx / PixelSpace.PPU, -dy / PixelSpace.PPU, 0f);
 
         /// <summary>
         /// Outline of a half-dome in pixels with Y pointing up as negative: a Bezier from the right
@@ -61,7 +61,7 @@ namespace Volleyball.Game
                 Vector2 p = pts[i];
                 // Pixel -y becomes height and x becomes radius, both divided by 100. Radius is
                 // clamped at 0, so the peak (x = 0) becomes a pole.
-                ribs.Add(new MeshRevolve.Rib(-p.y / 100f, Mathf.Max(0f, p.x) / 100f));
+                ribs.Add(new MeshRevolve.Rib(-p.y / PixelSpace.PPU, Mathf.Max(0f, p.x) / PixelSpace.PPU));
             }
             return MeshRevolve.BuildLatheY(ribs, color, segments: 32, depthScale: SlimeDepthScale, name: "SlimeDome");
         }
@@ -70,8 +70,8 @@ namespace Volleyball.Game
         {
             // thickness is a diameter in pixels: halving it gives the radius and dividing by 100
             // gives units.
-            float r   = thickness / 2f / 100f;
-            float len = length    / 100f;
+            float r   = thickness / 2f / PixelSpace.PPU;
+            float len = length    / PixelSpace.PPU;
             return MeshRevolve.BuildCapsuleX(color, len, r, segments: 16, capRings: capSegments, name: "ArmCapsule");
         }
 
@@ -116,7 +116,7 @@ namespace Volleyball.Game
             int n = pixelContour.Count;
             Vector2[] local = new Vector2[n];
             for (int i = 0; i < n; i++)
-                local[i] = new Vector2(pixelContour[i].x / 100f, -pixelContour[i].y / 100f);
+                local[i] = new Vector2(pixelContour[i].x / PixelSpace.PPU, -pixelContour[i].y / PixelSpace.PPU);
             List<int> tris = Triangulator.Triangulate(local);
             Color vc = GameMaterials.Vertex(color);
             Vector3[] v3 = new Vector3[n];

@@ -77,7 +77,7 @@ namespace Volleyball.Game
             dir = dir.normalized;
             // Keep the arm and its rounded cap above the ground in every pose.
             float groundY = PixelSpace.LiftAboveFloor(
-                (540f - shoulderPx.y) / 100f + Mathf.Min(0f, dir.y * ArmLengthWorld) - ArmRadiusWorld);
+                (540f - shoulderPx.y) / PixelSpace.PPU + Mathf.Min(0f, dir.y * ArmLengthWorld) - ArmRadiusWorld);
             arm.position = PixelSpace.ToDepth(shoulderPx.x, shoulderPx.y, groundY);
             // Scale follows the same depth value used for placement, so arm size matches its
             // position.
