@@ -238,13 +238,13 @@ namespace Volleyball.Game
                     float aYellow = Mathf.Max(aOut, Mathf.Max(aPad, aStem));
                     float aTeal = aIn;
                     // Composite
-                    Color out32 = new Color(0, 0, 0, 0);
-                    out32 = Over(out32, Palette.GOLD, aYellow);
+                    Color composite = new Color(0, 0, 0, 0);
+                    composite = Over(composite, Palette.GOLD, aYellow);
                     // The screen is composited after the frame so it sits on top of the gold.
-                    out32 = Over(out32, Palette.CELADON, aTeal);
+                    composite = Over(composite, Palette.CELADON, aTeal);
                     // The row is written at h-1-y because texture rows start at the bottom, so y =
                     // 0 in the loop is the top of the icon.
-                    px[(h - 1 - y) * w + x] = out32.a <= 0 ? new Color32(0, 0, 0, 0) : out32;
+                    px[(h - 1 - y) * w + x] = composite.a <= 0 ? new Color32(0, 0, 0, 0) : composite;
                 }
             }
             t.SetPixels32(px); t.Apply(false, false);

@@ -119,20 +119,20 @@ namespace Volleyball.Game
                 local[i] = new Vector2(pixelContour[i].x / PixelSpace.PPU, -pixelContour[i].y / PixelSpace.PPU);
             List<int> tris = Triangulator.Triangulate(local);
             Color vc = GameMaterials.Vertex(color);
-            Vector3[] v3 = new Vector3[n];
-            Color[] v4 = new Color[n];
+            Vector3[] verts = new Vector3[n];
+            Color[] colors = new Color[n];
             Vector2[] uv = new Vector2[n];
             Vector3[] nrm = new Vector3[n];
             for (int i = 0; i < n; i++)
             {
-                v3[i] = new Vector3(local[i].x, local[i].y, 0f);
-                v4[i] = vc;
+                verts[i] = new Vector3(local[i].x, local[i].y, 0f);
+                colors[i] = vc;
                 uv[i] = new Vector2(0.5f, 0.5f);
                 nrm[i] = Vector3.back;
             }
             Mesh m = new Mesh { name = name };
-            m.SetVertices(new List<Vector3>(v3));
-            m.SetColors(new List<Color>(v4));
+            m.SetVertices(new List<Vector3>(verts));
+            m.SetColors(new List<Color>(colors));
             m.SetTriangles(tris, 0);
             m.uv = uv;
             m.normals = nrm;
