@@ -9,6 +9,9 @@ namespace Volleyball.Game
     /// </summary>
     public class BallSim
     {
+        /// <summary>Gravity, px/s².</summary>
+        public const float Gravity = 2362.5f;
+
         public float Vx;
         public float Vy;
         public float Spin;    // угол для отрисовки
@@ -39,7 +42,7 @@ namespace Volleyball.Game
 
             // Gravity is added before the speed limit, so the limited speed already includes this
             // step's fall.
-            Vy += 2362.5f * dt;
+            Vy += Gravity * dt;
 
             // Ограничение модуля скорости, направление сохраняется.
             float speed = Mathf.Sqrt(Vx * Vx + Vy * Vy);

@@ -239,7 +239,7 @@ namespace Volleyball.Game
             {
                 ref Particle p = ref _pool[i];
                 // Adds 945 units/s² of gravity (2362.5 × 0.4) to Vy.
-                p.Vy += 2362.5f * dt * 0.4f;
+                p.Vy += BallSim.Gravity * dt * 0.4f;
                 p.X += p.Vx * dt;
                 p.Y += p.Vy * dt;
                 p.Life -= dt;

@@ -8,8 +8,6 @@ namespace Volleyball.Game
     /// </summary>
     public class SlimeAI
     {
-        private const float BallGravity = 2362.5f;
-
         // Детерминированный генератор: один и тот же розыгрыш повторяется.
         private readonly System.Random _rng = new System.Random(7);
         private int _nextPlanMs;
@@ -55,7 +53,7 @@ namespace Volleyball.Game
             const float dt = 1f / 120f;
             for (int i = 0; i < 480; i++)
             {
-                vy += BallGravity * dt;
+                vy += BallSim.Gravity * dt;
                 x += vx * dt;
                 y += vy * dt;
                 if (x < GameConfig.BALL_R || x > 1920f - GameConfig.BALL_R)
