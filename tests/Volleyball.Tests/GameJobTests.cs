@@ -13,16 +13,6 @@ namespace Volleyball.Tests
     {
         private const string Duo = "{\"game_mode\":\"duo\"}";
 
-        // Centre of the label's rect as `show` prints it, as a click command.
-        private static string ClickOn(string shown, string text)
-        {
-            Match m = Regex.Match(shown, "label \"" + text + "\" at (-?\\d+),(-?\\d+) (\\d+)x(\\d+)");
-            Assert.True(m.Success, text + " not shown");
-            int x = int.Parse(m.Groups[1].Value) + int.Parse(m.Groups[3].Value) / 2;
-            int y = int.Parse(m.Groups[2].Value) + int.Parse(m.Groups[4].Value) / 2;
-            return $"click {x} {y}";
-        }
-
         // X of each filled HUD star.
         private static int[] FilledStars(string shown) =>
             Regex.Matches(shown, "texture star:60:True at (-?\\d+),").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
@@ -68,10 +58,8 @@ namespace Volleyball.Tests
                 Assert.Contains("label \"SLIMEBALL\"", menu);
                 Assert.Contains("УПРАВЛЕНИЕ", menu);
                 Assert.Contains("W — прыжок", menu);
-                string start = how == "space" ? "press space"
-                    : how == "click" ? ClickOn(menu, "Играть")
-                    : "pad add\npad 0 press buttonSouth";
-                string play = Harness.Run(start + "\nshow\n");
+                string play = how == "click" ? Harness.Tap("label \"Играть\"")
+                    : Harness.Run((how == "space" ? "press space" : "pad add\npad 0 press buttonSouth") + "\nshow\n");
                 Assert.False(d.InMenu, how);
                 Assert.DoesNotContain("Играть", play);
                 Assert.Contains("label \"0 : 0\"", play);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Volleyball.Game;
 using Xunit;
@@ -48,6 +50,14 @@ namespace Volleyball.Tests
         {
             Reset();
             Program.LoadMatch();
+        }
+
+        /// <summary>Clicks the middle of the nth shown label or texture starting with item; returns the output and a new show.</summary>
+        public static string Tap(string item, int nth = 0)
+        {
+            Match m = Regex.Matches(Run("show"), "^" + Regex.Escape(item) + @"\S* at (-?\d+),(-?\d+) (\d+)x(\d+)", RegexOptions.Multiline)[nth];
+            int[] r = Enumerable.Range(1, 4).Select(i => int.Parse(m.Groups[i].Value)).ToArray();
+            return Run($"click {r[0] + r[2] / 2} {r[1] + r[3] / 2}\nshow");
         }
 
         /// <summary>Runs player commands on the current scene and returns what they printed.</summary>

@@ -16,19 +16,11 @@ namespace Volleyball.Tests
 
         private static string Label(string text) => "label \"" + text + "\"";
 
-        /// <summary>Clicks the middle of the nth shown label or texture starting with item; returns the output and a new show.</summary>
-        private static string Tap(string item, int nth = 0)
-        {
-            Match m = Regex.Matches(Run("show"), "^" + Regex.Escape(item) + @"\S* at (-?\d+),(-?\d+) (\d+)x(\d+)", RegexOptions.Multiline)[nth];
-            int[] r = Enumerable.Range(1, 4).Select(i => int.Parse(m.Groups[i].Value)).ToArray();
-            return Run($"click {r[0] + r[2] / 2} {r[1] + r[3] / 2}\nshow");
-        }
-
         /// <summary>Opens the settings panel at a tab.</summary>
         private static string OpenTab(string tab)
         {
-            Tap("texture gear");
-            return Tap(Label(tab));
+            Harness.Tap("texture gear");
+            return Harness.Tap(Label(tab));
         }
 
         /// <summary>A field of the saved settings.json, as its raw JSON without quotes.</summary>
@@ -63,9 +55,9 @@ namespace Volleyball.Tests
             Assert.InRange(low / high, 0.28f, 0.32f);   // printed to 2 places
 
             OpenTab("Звук");
-            Tap(Label("Тихо"));
+            Harness.Tap(Label("Тихо"));
             Assert.Equal("vol_low", Saved("volume"));
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             Assert.Equal(low, Volume(Run("press w\nwait 1"), "jump"));
         }
 
@@ -79,21 +71,21 @@ namespace Volleyball.Tests
 
             // Opened from the menu, the panel takes the clicks over the menu's Play button.
             Run("wait 0.5");
-            string shown = Tap("texture gear");
+            string shown = Harness.Tap("texture gear");
             Assert.True(d.SettingsOpen);
             foreach (string tab in new[] { "Игра", "Экран", "Звук", "Игроки" }) Assert.Contains(Label(tab) + " at", shown);
-            Tap(Label("ИИ"));
+            Harness.Tap(Label("ИИ"));
             Assert.Equal("ai", Saved("game_mode"));
-            Tap(Label("Звук"));
-            Tap(Label("Выкл"), 1);
+            Harness.Tap(Label("Звук"));
+            Harness.Tap(Label("Выкл"), 1);
             Assert.Equal("false", Saved("star_sound"));
             Assert.True(d.InMenu);
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             Assert.False(d.SettingsOpen);
             Assert.True(d.InMenu);
             Run("press space");
 
-            Tap("texture gear");
+            Harness.Tap("texture gear");
             Run("press escape");
             Assert.False(d.SettingsOpen);
             Assert.False(Player.Quit);
@@ -110,18 +102,18 @@ namespace Volleyball.Tests
         {
             GameDirector d = Harness.StartPlay("{\"p1_name\":\"Вася\"}");
             OpenTab("Игроки");
-            Tap(Label("Вася"));
+            Harness.Tap(Label("Вася"));
             Run("press backspace\npress backspace\npress backspace\npress backspace\npress enter");
             Assert.Equal("Игрок 1", Saved("p1_name"));   // empty gives the default
 
-            Tap(Label("Игрок 2"));
+            Harness.Tap(Label("Игрок 2"));
             Run(string.Concat(Enumerable.Repeat("press backspace\n", 7)) + "type Суперслайм-2000\npress p");
             Assert.False(d.Paused);
             Assert.Contains(Label("Суперслайм-2|"), Run("show"));
             Run("press enter");
             Assert.Equal("Суперслайм-2", Saved("p2_name"));
 
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             LoseStar(d, "a");
             Assert.Contains(Label("Суперслайм-2 — звезда!"), Run("show"));
         }
@@ -133,7 +125,7 @@ namespace Volleyball.Tests
             Color coral = Palette.CHARACTER_COLORS[2].Rgb;
             string hex = ColorUtility.ToHtmlStringRGBA(coral);
             OpenTab("Игроки");
-            string shown = Tap("texture disc:54:" + hex);   // the first row is player 1's
+            string shown = Harness.Tap("texture disc:54:" + hex);   // the first row is player 1's
             Assert.Equal("coral", Saved("p1_color"));
             Assert.Equal(coral, d.P1.Slime.Color);
             Assert.Contains("texture disc:41:" + hex, shown);
@@ -146,18 +138,18 @@ namespace Volleyball.Tests
         public void Job14_TheMonitorCyclesTheResolutionWithAHintAndTheScreenTabPicksOne()
         {
             Harness.StartPlay();
-            string shown = Tap("texture mon");
+            string shown = Harness.Tap("texture mon");
             Assert.Contains("screen 2560x1440 FullScreenWindow", shown);
             Assert.Contains(Label("2560×1440 · во весь экран"), shown);
-            Tap("texture mon");
-            shown = Tap("texture mon");   // 3840x2160, then around to 1280x720, which fits a window
+            Harness.Tap("texture mon");
+            shown = Harness.Tap("texture mon");   // 3840x2160, then around to 1280x720, which fits a window
             Assert.Contains("screen 1280x720 Windowed", shown);
             Assert.Contains(Label("1280×720 · окно"), shown);
             Assert.Equal("res_1280x720", Saved("resolution"));
             Assert.DoesNotContain("· окно", Run("wait 3\nshow"));
 
             OpenTab("Экран");
-            Assert.Contains("screen 1920x1080 FullScreenWindow", Tap(Label("1920×1080")));
+            Assert.Contains("screen 1920x1080 FullScreenWindow", Harness.Tap(Label("1920×1080")));
             Assert.Equal("res_1920x1080", Saved("resolution"));
         }
 
@@ -169,7 +161,7 @@ namespace Volleyball.Tests
             OpenTab("Экран");
             foreach (var (button, deco, arena) in new[] { ("Арктика", "Mountain", Arena.Arctic), ("Космос", "Star", Arena.Space) })
             {
-                Tap(Label(button));
+                Harness.Tap(Label(button));
                 Assert.NotNull(GameObject.Find(deco));
                 ArenaData.PaletteOf(arena, out Color sky, out Color ground);
                 Assert.Contains(GameMaterials.Vertex(ground), GameObject.Find("Floor").GetComponent<MeshFilter>().sharedMesh.colors);
@@ -195,21 +187,21 @@ namespace Volleyball.Tests
                 return most;
             }
             OpenTab("Экран");
-            Tap(Label("Сильно"));
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Сильно"));
+            Harness.Tap(Label("Назад"));
             Assert.True(CameraMove() > 0f);
             OpenTab("Экран");
-            Tap(Label("Выкл"));   // the shake row comes before the glow row
+            Harness.Tap(Label("Выкл"));   // the shake row comes before the glow row
             Assert.Equal("shake_off", Saved("shake"));
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             Run("press r");
             Assert.Equal(0f, CameraMove());
 
             // Glow: a fast ball shows the halo and its trail.
             OpenTab("Экран");
-            Tap(Label("Вкл"));
+            Harness.Tap(Label("Вкл"));
             Assert.Equal("true", Saved("ball_glow"));
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             d.Ball.Frozen = false;
             d.Ball.X = 700f; d.Ball.Y = 400f; d.Ball.Vx = 900f; d.Ball.Vy = 0f;
             Run("wait 0.1");
@@ -229,9 +221,9 @@ namespace Volleyball.Tests
             }
             Assert.Contains("sound hit", ThrowAtArm());
             OpenTab("Игроки");
-            Tap(Label("Нет"));
+            Harness.Tap(Label("Нет"));
             Assert.Equal("false", Saved("arms"));
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             Assert.Null(GameObject.Find("ArmL"));
             Assert.Null(GameObject.Find("ArmR"));
             Assert.DoesNotContain("sound hit", ThrowAtArm());
@@ -251,9 +243,9 @@ namespace Volleyball.Tests
             Assert.Contains("sound star", LoseStar(d, "a"));
             Run("press space\nwait 2");   // the slimes swap: player 1 is on the right
             OpenTab("Звук");
-            Tap(Label("Выкл"), 1);   // the second row: the star sound
+            Harness.Tap(Label("Выкл"), 1);   // the second row: the star sound
             Assert.Equal("false", Saved("star_sound"));
-            Tap(Label("Назад"));
+            Harness.Tap(Label("Назад"));
             string output = LoseStar(d, "d");
             Assert.Equal(2, d.P2.Stars);
             Assert.DoesNotContain("sound star", output);
